@@ -31,7 +31,7 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
         {
-            var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var words = line.Trim().Split(' ', line.StartsWith("type") || line.StartsWith("tap") ? 3 : 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
             try
             {

@@ -123,7 +123,7 @@ public static class Scenes
         {
             var item = Go(null, "reward" + pieces);
             item.AddComponent<Toggle>();
-            Label(item.transform, "title", pieces + "块碎片");
+            Add<Image>(item.transform, "check");
             var bg = Add<Image>(item.transform, "bg").transform;
             for (int i = 1; i <= pieces; i++) Add<Image>(bg, "piece" + i, false);
             Label(Tr(item.transform, "cards", false), "count");
@@ -280,7 +280,9 @@ public static class Scenes
             box.localPosition = new Vector3(100 * i, 0);
             return box;
         }).ToArray();
-        t.mask = (RectTransform)Tr(t.transform, "mask");
+        var mask = Add<Image>(t.transform, "mask");
+        mask.sprite = Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+        t.mask = (RectTransform)mask.transform;
         t.btn = Add<Button>(t.transform, "btn");
         t.btn1 = Add<Button>(t.transform, "btn1");
         t.btnn = Add<Button>(t.transform, "btnn");

@@ -33,6 +33,10 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
 
     private void Init()
     {
+        for (int i = 0; i < contentRect.childCount; i++)
+        {
+            Destroy(contentRect.GetChild(i).gameObject);
+        }
         Dictionary<string, string> dictionary = new Dictionary<string, string>();
         dictionary.Add("uid", Singleton<ApplicationData>.Instance.UID);
         APIRequest.Create("").Send(BestHTTP.HTTPMethods.Get, "choujiang/info", dictionary, delegate (APIRequest apiRequest, bool isSuccess, string responseText)
