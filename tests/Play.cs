@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameServerStandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One game as the start runs it: the start's scene against the stand-in server, with its own
+/// PlayerPrefs file, played by clicks and waits.
+/// </summary>
+public sealed class Play : IDisposable
+{
+    static readonly GameServer server = new GameServer();
+    public readonly List<string> Logs = new List<string>();
+    readonly string scene;
+
+    public Play(string scene = "game", string serverUrl = null)
+    {
+        this.scene = scene;
+        PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "stargame-test-" + Guid.NewGuid() + ".json");
+        APIRequest.ServerUrl = serverUrl ?? server.Url;
+        Application.logMessageReceived += OnLog;
+        Launch();
+    }
+
+    void OnLog(string message, string stackTrace, LogType type) => Logs.Add(message);
+
+    /// <summary>Starts the scene afresh, keeping the saved PlayerPrefs.</summary>
+    public void Launch()
+    {
+        Engine.Reset();
+        UnityEngine.Random.InitState(7);
+        Engine.Load(scene == "test" ? Scenes.Test() : scene == "test111" ? Scenes.Test111() : Scenes.Game());
+        Engine.Run(0.5f);
+    }
+
+    public void Click(string path, float wait = 0.1f)
+    {
+        Assert.True(Engine.Click(Engine.Find(path)), "nothing to click at " + path);
+        Engine.Run(wait);
+    }
+
+    public void Wait(float seconds) => Engine.Run(seconds);
+
+    public GameObject Find(string path) => Engine.Find(path);
+
+    public bool Shown(string path) => Find(path) != null && Find(path).activeInHierarchy;
+
+    public string Text(string path) => Find(path).GetComponent<Text>().text;
+
+    public string Screen(string path = null) => path == null ? Engine.Screen() : Engine.Screen(Find(path));
+
+    public string Dialog => Shown("Canvas/dialog/box") ? Text("Canvas/dialog/box/message") : null;
+
+    public Star[] Stars => Enumerable.Range(0, MonoSingleton<GameManager>.Instance.gridTrans.childCount)
+        .Select(i => MonoSingleton<GameManager>.Instance.gridTrans.GetChild(i).GetComponent<Star>())
+        .Where(s => s != null && s.gameObject).ToArray();
+
+    /// <summary>Repaints the dealt board: colour(column, row) for each star.</summary>
+    public void Paint(Func<int, int, int> colour)
+    {
+        foreach (var star in Stars) star.color = colour(star.index_i, star.index_j);
+    }
+
+    public void Tap(int column, int row, float wait = 3)
+    {
+        Assert.Equal("", Program.Command(new[] { "tap", column.ToString(), row.ToString() }));
+        Engine.Run(wait);
+    }
+
+    public string[] Board => Program.Board().Split('\n');
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        Engine.Reset();
+        File.Delete(PlayerPrefs.FilePath);
+    }
+}
