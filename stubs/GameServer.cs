@@ -271,6 +271,7 @@ namespace GameServerStandIn
         {
             var path = context.Request.Url.AbsolutePath.Trim('/');
             using var response = context.Response;
+            response.KeepAlive = false;
             if (path.StartsWith("img/"))
             {
                 response.ContentType = "image/png";
