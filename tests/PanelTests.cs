@@ -58,7 +58,7 @@ public class PanelTests
         using var play = new Play();
         play.Click("Canvas/game/lotteryBtn", 1);
         for (int i = 0; i < 3; i++) play.Click("Canvas/lotteryPanel/rewardBtn", 2);
-        int ads = play.Logs.Count(l => l.StartsWith("[ad]") || l.StartsWith("[phone]"));
+        int ads = play.Ads;
         play.Click("Canvas/lotteryPanel/rewardBtn", 2);
         Assert.Equal("今天没有次数了，请明天再来！", play.Dialog);
 
@@ -67,7 +67,7 @@ public class PanelTests
         play.Click("Canvas/orchardPanel/convert/convBtn", 2);
         Assert.Equal("果实数量不够！", play.Dialog);
         Assert.False(play.Shown("Canvas/orchardPanel/convert"));
-        Assert.Equal(ads, play.Logs.Count(l => l.StartsWith("[ad]") || l.StartsWith("[phone]")));
+        Assert.Equal(ads, play.Ads);
     }
 
     [Fact]
@@ -91,9 +91,9 @@ public class PanelTests
         using var play = new Play();
         play.Click("Canvas/game/signBtn", 2);
         play.Click("Canvas/signPanel/closeBtn");
-        int ads = play.Logs.Count(l => l.StartsWith("[ad]") || l.StartsWith("[phone]"));
+        int ads = play.Ads;
         play.Click("Canvas/game/signBtn", 2);
-        Assert.Equal(ads, play.Logs.Count(l => l.StartsWith("[ad]") || l.StartsWith("[phone]")));
+        Assert.Equal(ads, play.Ads);
         Assert.Equal("点击翻倍", play.Text("Canvas/signPanel/today/double"));
         Assert.True(play.Shown("Canvas/signPanel/getRewardBtn"));
         play.Click("Canvas/signPanel/getRewardBtn", 2);

@@ -55,6 +55,9 @@ public sealed class Play : IDisposable
 
     public string Screen(string path = null) => path == null ? Engine.Screen() : Engine.Screen(Find(path));
 
+    /// <summary>How many ads and native videos have played.</summary>
+    public int Ads => Logs.Count(l => l.StartsWith("[ad]") || l.StartsWith("[phone]"));
+
     public string Dialog => Shown("Canvas/dialog/box") ? Text("Canvas/dialog/box/message") : null;
 
     public Star[] Stars => Enumerable.Range(0, MonoSingleton<GameManager>.Instance.gridTrans.childCount)
