@@ -8,7 +8,6 @@ namespace AdSdk
     public class ExpressRewardAd
     {
         public const float PlaySeconds = 1;
-        public static int Shown { get; private set; }
         bool loaded, disposed;
 
         public void Load() => loaded = true;
@@ -16,7 +15,6 @@ namespace AdSdk
         public void Show(Action onClose)
         {
             if (!loaded || disposed) throw new InvalidOperationException("express reward ad is not loaded");
-            Shown++;
             Debug.Log("[ad] express reward ad playing");
             Engine.After(PlaySeconds, () =>
             {

@@ -67,7 +67,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float time => (float)Engine.time;
         public static int frameCount => Engine.frame;
     }
 
@@ -166,9 +165,7 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length;
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency };
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name };
     }
 
     public class AudioSource : Behaviour
