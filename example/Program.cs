@@ -80,9 +80,13 @@ public static class Program
         return "";
     }
 
-    static Star[] Stars() => MonoSingleton<GameManager>.Instance.gridTrans == null ? new Star[0]
-        : Enumerable.Range(0, MonoSingleton<GameManager>.Instance.gridTrans.childCount)
-            .Select(i => MonoSingleton<GameManager>.Instance.gridTrans.GetChild(i).GetComponent<Star>()).Where(s => s != null).ToArray();
+    /// <summary>The stars on the board.</summary>
+    public static Star[] Stars()
+    {
+        var grid = MonoSingleton<GameManager>.Instance.gridTrans;
+        return grid == null ? new Star[0]
+            : Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).GetComponent<Star>()).Where(s => s != null).ToArray();
+    }
 
     /// <summary>The board's colours by their first letter, top row first; '.' where no star is.</summary>
     public static string Board()

@@ -60,9 +60,7 @@ public sealed class Play : IDisposable
 
     public string Dialog => Shown("Canvas/dialog/box") ? Text("Canvas/dialog/box/message") : null;
 
-    public Star[] Stars => Enumerable.Range(0, MonoSingleton<GameManager>.Instance.gridTrans.childCount)
-        .Select(i => MonoSingleton<GameManager>.Instance.gridTrans.GetChild(i).GetComponent<Star>())
-        .Where(s => s != null && s.gameObject).ToArray();
+    public Star[] Stars => Program.Stars();
 
     /// <summary>Repaints the dealt board: colour(column, row) for each star.</summary>
     public void Paint(Func<int, int, int> colour)
