@@ -668,6 +668,7 @@ public class GameManager : MonoSingleton<GameManager>
         redbagObj.SetActive(true);
         redbagObj.transform.GetChild(0).gameObject.SetActive(true);
         redbagObj.transform.GetChild(1).gameObject.SetActive(false);
+        redbagObj.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.RemoveAllListeners();
         redbagObj.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.AddListener(() =>
         {
             passBag();
@@ -768,6 +769,7 @@ public class GameManager : MonoSingleton<GameManager>
                 doucount = data["award"];
                 dou = data["double_id"];
 
+                redbagObj.transform.GetChild(1).GetChild(3).GetComponent<Button>().onClick.RemoveAllListeners();
                 redbagObj.transform.GetChild(1).GetChild(3).GetComponent<Button>().onClick.AddListener(() =>
                 {
                     OnClickDouble();

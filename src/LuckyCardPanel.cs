@@ -76,7 +76,6 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
             btn.onClick.AddListener(delegate ()
             {
                 MonoBehaviour.print(btn.gameObject.name);
-                count++;
                 freeCardstartTurn(btn.gameObject);
             });
         }
@@ -91,7 +90,6 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
             btn.onClick.RemoveAllListeners();
             btn.onClick.AddListener(delegate ()
             {
-                count++;
                 videoCardstartTurn(btn.gameObject);
             });
         }
@@ -100,6 +98,7 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
     void videoCardstartTurn(GameObject obj)
     {
         if (isActive) return;
+        count++;
         Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
         dictionary2.Add("uid", Singleton<ApplicationData>.Instance.UID);
         APIRequest.Create("").Send(BestHTTP.HTTPMethods.Get, "adve/get_state", dictionary2, delegate (APIRequest apiRequest2, bool isSuccess2, string responseText2)
@@ -142,6 +141,7 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
     void freeCardstartTurn(GameObject obj)
     {
         if (isActive) return;
+        count++;
         Dictionary<string, string> dictionary = new Dictionary<string, string>();
         dictionary.Add("uid", Singleton<ApplicationData>.Instance.UID);
         dictionary.Add("type", "4");

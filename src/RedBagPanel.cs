@@ -106,6 +106,7 @@ public class RedBagPanel : MonoBehaviour
                                 // the slot is the open button.
                                 redbagList[i].transform.GetChild(1).gameObject.SetActive(false);
                                 Button btn=redbagList[i].transform.GetChild(0).GetComponent<Button>();
+                                btn.onClick.RemoveAllListeners();
                                 btn.onClick.AddListener(()=>
                                 {
                                     Dictionary<string, string> stateData = new Dictionary<string, string>();
@@ -170,6 +171,7 @@ public class RedBagPanel : MonoBehaviour
                                 redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f,245,219f,1f);
                                 Button btn1 = redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Button>();
                                 btn1.enabled = true;
+                                btn1.onClick.RemoveAllListeners();
                                 btn1.onClick.AddListener(()=>
                                 {
                                     print(i+"**********");
@@ -376,6 +378,7 @@ public class RedBagPanel : MonoBehaviour
                     obj.transform.parent.GetChild(1).GetChild(2).GetComponent<Button>().enabled =true;
                     // After opening, the slot moves to the opened state, and its double button is
                     // wired here to the same doubling flow as status 2.
+                    obj.transform.parent.GetChild(1).GetChild(2).GetComponent<Button>().onClick.RemoveAllListeners();
                     obj.transform.parent.GetChild(1).GetChild(2).GetComponent<Button>().onClick.AddListener(()=>
                     {
                         OnClickDouble(obj.transform.parent.GetChild(1).GetChild(2).gameObject);

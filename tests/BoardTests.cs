@@ -147,5 +147,12 @@ public class BoardTests
         Assert.Contains("[phone] video 2 playing for 2", play.Logs);
         Assert.Equal("翻倍成功，共获得4元", play.Dialog);
         Assert.False(play.Shown("Canvas/game/redbagObj"));
+
+        int ads = play.Ads;
+        play.Tap(4, 0, 20);
+        play.Click("Canvas/game/redbagObj/unopened/openBtn", 2);
+        Assert.Equal(ads + 1, play.Ads);
+        play.Click("Canvas/game/redbagObj/opened/doubleBtn", 2);
+        Assert.Equal(ads + 2, play.Ads);
     }
 }

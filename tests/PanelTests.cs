@@ -132,9 +132,13 @@ public class PanelTests
         play.Click("Canvas/game/redbagBtn", 1);
         Assert.True(play.Shown("Canvas/redbagPanel/fourbag"));
         Assert.False(play.Shown("Canvas/redbagPanel/oneunopen"));
+        play.Click("Canvas/redbagPanel/fourbag/close2Btn");
+        play.Click("Canvas/game/redbagBtn", 1);
+        int ads = play.Ads;
         play.Click("Canvas/redbagPanel/fourbag/1/openBtn", 2);
         play.Click("Canvas/redbagPanel/fourbag/2/openBtn", 2);
         play.Click("Canvas/redbagPanel/fourbag/1/prize/double", 2);
+        Assert.Equal(ads + 3, play.Ads);
         play.Click("Canvas/redbagPanel/fourbag/close2Btn");
         play.Click("Canvas/game/redbagBtn", 1);
         Assert.Equal("2元", play.Text("Canvas/redbagPanel/fourbag/2/prize/money"));
@@ -142,6 +146,8 @@ public class PanelTests
         Assert.Contains("[button disabled]", play.Screen("Canvas/redbagPanel/fourbag/1"));
         Assert.Contains("[button] \"点击翻倍\"", play.Screen("Canvas/redbagPanel/fourbag/2"));
         Assert.False(play.Shown("Canvas/redbagPanel/fourbag/3/prize"));
+        play.Click("Canvas/redbagPanel/fourbag/2/prize/double", 2);
+        Assert.Equal(ads + 4, play.Ads);
     }
 
     [Fact]
@@ -192,7 +198,8 @@ public class PanelTests
     {
         using var play = new Play();
         play.Click("Canvas/game/luckyCardBtn", 1);
-        play.Click("Canvas/luckyCardPanel/1", 3);
+        play.Click("Canvas/luckyCardPanel/1", 0.5f);
+        play.Click("Canvas/luckyCardPanel/2", 3);
         Assert.Equal("金卡", play.Text("Canvas/luckyCardPanel/1/face/title"));
         Assert.Equal("金卡", play.Text("Canvas/luckyCardPanel/show/title"));
         play.Click("Canvas/luckyCardPanel/4", 4);
