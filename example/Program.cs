@@ -25,7 +25,7 @@ public static class Program
             APIRequest.ServerUrl = server.Url;
         }
         string scene = args.Length > 0 ? args[0] : "game";
-        Engine.Load(scene == "test" ? Scenes.Test() : scene == "test111" ? Scenes.Test111() : Scenes.Game());
+        Engine.Load(Scenes.Named(scene));
         Engine.Run(0.5f);
         Console.WriteLine(Help);
         string line;

@@ -29,6 +29,9 @@ public static class Scenes
 
     static Transform Tr(Transform parent, string name, bool active = true) => Go(parent, name, active).transform;
 
+    /// <summary>The scene by the name the start takes: "test", "test111", or else the game.</summary>
+    public static GameObject[] Named(string scene) => scene == "test" ? Test() : scene == "test111" ? Test111() : Game();
+
     /// <summary>The game: the Canvas with the board and its six panels, and the sound player.</summary>
     public static GameObject[] Game()
     {

@@ -35,7 +35,7 @@ public sealed class Play : IDisposable
     {
         Engine.Reset();
         UnityEngine.Random.InitState(7);
-        Engine.Load(scene == "test" ? Scenes.Test() : scene == "test111" ? Scenes.Test111() : Scenes.Game());
+        Engine.Load(Scenes.Named(scene));
         Engine.Run(0.5f);
     }
 

@@ -113,9 +113,9 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
 
-        static void Set(object key, object value)
+        static void Set(string key, object value)
         {
-            Values[(string)key] = JsonSerializer.SerializeToElement(value);
+            Values[key] = JsonSerializer.SerializeToElement(value);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
             File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
         }
