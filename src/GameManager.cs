@@ -659,6 +659,7 @@ public class GameManager : MonoSingleton<GameManager>
         else
         {
             gameState = emGameState.GameOver;
+            tipsPanel.SetActive(true);
         }
     }
     int type;

@@ -202,7 +202,7 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
         });
         Dictionary<string, string> dictionary1 = new Dictionary<string, string>();
         dictionary1.Add("uid", Singleton<ApplicationData>.Instance.UID);
-        APIRequest.Create("").Send(BestHTTP.HTTPMethods.Get, "tuixy/go", dictionary, delegate (APIRequest apiRequest, bool isSuccess, string responseText)
+        APIRequest.Create("").Send(BestHTTP.HTTPMethods.Get, "tuixy/go", dictionary1, delegate (APIRequest apiRequest, bool isSuccess, string responseText)
         {
             if (isSuccess)
             {
@@ -260,6 +260,10 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
                         StartCoroutine(showRemindCard(videoCardLiat[i]));
                     }
                 }
+                // With all six open there is none left to turn; turning an open one again still
+                // ends in showRemindCard's close.
+                if (j == 0)
+                    StartCoroutine(showRemindCard(freeCardList[0]));
             }
             else
             {

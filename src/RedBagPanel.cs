@@ -168,7 +168,7 @@ public class RedBagPanel : MonoBehaviour
                                 // button stays active so the opened prize can still be doubled.
                                 redbagList[i].transform.GetChild(1).GetChild(1).GetComponent<Text>().text= data[i]["award"]+"元";
                                 redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Text>().text = "点击翻倍";
-                                redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f,245,219f,1f);
+                                redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f/255f,245/255f,219f/255f,1f);
                                 Button btn1 = redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Button>();
                                 btn1.enabled = true;
                                 btn1.onClick.RemoveAllListeners();
@@ -184,7 +184,7 @@ public class RedBagPanel : MonoBehaviour
                                 redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Text>().text = "已翻倍";
                                 // Half alpha together with the disabled button marks a prize that
                                 // has already been doubled.
-                                redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f,245,219f,0.5f);
+                                redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f/255f,245/255f,219f/255f,0.5f);
                                 redbagList[i].transform.GetChild(1).GetChild(2).GetComponent<Button>().enabled = false;
                                 break;
                             default:
@@ -307,7 +307,7 @@ public class RedBagPanel : MonoBehaviour
                     // state.
                     obj.transform.parent.parent.GetChild(1).GetChild(1).GetComponent<Text>().text= data2["award"]+"元";
                     obj.transform.parent.parent.GetChild(1).GetChild(2).GetComponent<Text>().text = "已翻倍";
-                    obj.transform.parent.parent.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f,245,219f,0.5f);
+                    obj.transform.parent.parent.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f/255f,245/255f,219f/255f,0.5f);
                     obj.transform.parent.parent.GetChild(1).GetChild(2).GetComponent<Button>().enabled =false;
                 }
                 
@@ -374,7 +374,7 @@ public class RedBagPanel : MonoBehaviour
                     obj.transform.parent.GetChild(1).gameObject.SetActive(true);
                     obj.transform.parent.GetChild(1).GetChild(1).GetComponent<Text>().text= data2["award"]+"元";
                     obj.transform.parent.GetChild(1).GetChild(2).GetComponent<Text>().text = "点击翻倍";
-                    obj.transform.parent.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f,245,219f,1f);
+                    obj.transform.parent.GetChild(1).GetChild(2).GetComponent<Text>().color = new Color(255f/255f,245/255f,219f/255f,1f);
                     obj.transform.parent.GetChild(1).GetChild(2).GetComponent<Button>().enabled =true;
                     // After opening, the slot moves to the opened state, and its double button is
                     // wired here to the same doubling flow as status 2.

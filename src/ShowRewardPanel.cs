@@ -148,7 +148,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
 
     private void OnVauleChange(Toggle tog, bool ison)
     {
-        ison = true;
+        if (!ison) return;
         // id is taken from the object name and is also what OnClickBtn submits. For id 9 it is
         // updated but no select request is sent.
         id = int.Parse(tog.gameObject.name);
@@ -166,7 +166,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                 if (isSuccess1)
                 {
                     // The choice is stored locally only after the server accepts it.
-                    Singleton<ApplicationData>.Instance.SELECT_REWARDINT = id;
+                    Singleton<ApplicationData>.Instance.SELECT_REWARDINT = int.Parse(dic["type"]);
                 }
                 else
                 {

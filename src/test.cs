@@ -65,8 +65,8 @@ public class test : MonoBehaviour
         }
 
         // Ends on boxList[index - 1]. Index 0 keeps the third pass's final position, and an index
-        // above boxList.Length throws.
-        for (int i = 0; i < index; i++)
+        // above boxList.Length ends on the last box.
+        for (int i = 0; i < index && i < boxList.Length; i++)
         {
             mask.transform.DOLocalMove(boxList[i].localPosition, 0.1f);
             yield return new WaitForSeconds(0.1f);
@@ -78,8 +78,10 @@ public class test : MonoBehaviour
 
     private void OnClickBtn()
     {
-        // int.Parse throws on empty or non-numeric text, so nothing moves.
-        StartCoroutine(Move(int.Parse(input.text)));
+        // Empty or non-numeric text moves nothing.
+        int index;
+        if (int.TryParse(input.text, out index))
+            StartCoroutine(Move(index));
     }
 
     private void OnClickBtn1()

@@ -76,10 +76,7 @@ namespace GameServerStandIn
 
         public GameServer()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            Url = FreeUrl();
             listener.Prefixes.Add(Url);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
@@ -231,6 +228,16 @@ namespace GameServerStandIn
                     return new Reply { message = "翻倍成功，获得" + p.signAward[p.Day] * 2 + "元" };
                 },
             };
+        }
+
+        /// <summary>An address on 127.0.0.1 at a port that is free now.</summary>
+        public static string FreeUrl()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            return url;
         }
 
         static Reply Data(object data) => new Reply { data = data };

@@ -121,7 +121,7 @@ public class BoardTests
     }
 
     [Fact]
-    public void With_no_pair_left_under_the_target_the_leftovers_clear_and_the_game_is_over()
+    public void With_no_pair_left_under_the_target_the_leftovers_clear_and_game_over_offers_a_restart()
     {
         using var play = new Play();
         play.Paint((i, j) => i == 0 && j < 2 ? 0 : Checkered(i, j));
@@ -129,6 +129,9 @@ public class BoardTests
         Assert.Empty(play.Stars);
         Assert.False(play.Shown("Canvas/game/redbagObj"));
         Assert.Equal("关卡   1", play.Text("Canvas/game/levelText"));
+        play.Click("Canvas/game/tipsPanel/restartBtn");
+        Assert.Equal((0, 100), (Data.SCORE, play.Stars.Length));
+        Assert.False(play.Shown("Canvas/game/tipsPanel"));
     }
 
     [Fact]

@@ -153,7 +153,8 @@ public class PanelTests
     [Fact]
     public void Reward_picker_lists_saves_the_choice_and_first_claim_signs_in_with_wechat()
     {
-        using var play = new Play();
+        using var recorder = new Play.Recorder();
+        using var play = new Play(serverUrl: recorder.Url);
         play.Click("Canvas/game/showRewardBtn", 1);
         Assert.True(play.Find(Content + "9").GetComponent<Toggle>().isOn);
         Assert.True(play.Shown(Content + "9/cards"));
@@ -169,6 +170,9 @@ public class PanelTests
         play.Launch();
         play.Click("Canvas/game/showRewardBtn", 1);
         Assert.True(play.Find(Content + "2").GetComponent<Toggle>().isOn);
+        int sent = recorder.Sent("tuixy/select").Length;
+        play.Click(Content + "1", 1);
+        Assert.Equal(new[] { "tuixy/select?uid=" + Singleton<ApplicationData>.Instance.UID + "&type=1" }, recorder.Sent("tuixy/select").Skip(sent));
     }
 
     [Fact]
@@ -225,6 +229,13 @@ public class PanelTests
         play.Click("Canvas/luckyCardPanel/close", 4);
         Assert.False(play.Shown("Canvas/luckyCardPanel"));
         Assert.Equal("关卡   2", play.Text("Canvas/game/levelText"));
+
+        play.Click("Canvas/game/luckyCardBtn", 1);
+        MonoSingleton<LuckyCardPanel>.Instance.Init(true);
+        for (int card = 1; card <= 6; card++) play.Click("Canvas/luckyCardPanel/" + card, 4);
+        play.Click("Canvas/luckyCardPanel/close", 4);
+        Assert.False(play.Shown("Canvas/luckyCardPanel"));
+        Assert.Equal("关卡   3", play.Text("Canvas/game/levelText"));
     }
 
     [Fact]

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
 using GameServerStandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -81,5 +84,47 @@ public sealed class Play : IDisposable
         Application.logMessageReceived -= OnLog;
         Engine.Reset();
         File.Delete(PlayerPrefs.FilePath);
+    }
+
+    /// <summary>Passes each request on to the stand-in server and keeps its route and query.</summary>
+    public sealed class Recorder : IDisposable
+    {
+        static readonly HttpClient client = new HttpClient();
+        readonly HttpListener listener = new HttpListener();
+        readonly List<string> requests = new List<string>();
+        public readonly string Url;
+
+        public Recorder()
+        {
+            Url = GameServer.FreeUrl();
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    var route = context.Request.Url.PathAndQuery.TrimStart('/');
+                    lock (requests) requests.Add(route);
+                    var message = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), server.Url + route);
+                    if (context.Request.HasEntityBody)
+                    {
+                        message.Content = new StreamContent(context.Request.InputStream);
+                        message.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+                    }
+                    using var answer = client.Send(message);
+                    context.Response.StatusCode = (int)answer.StatusCode;
+                    answer.Content.ReadAsStream().CopyTo(context.Response.OutputStream);
+                    context.Response.Close();
+                }
+            });
+        }
+
+        public string[] Sent(string route)
+        {
+            lock (requests) return requests.Where(r => r.StartsWith(route + "?")).ToArray();
+        }
+
+        public void Dispose() => listener.Close();
     }
 }
