@@ -45,7 +45,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
         star1.DOScale(Vector3.one, 1).SetLoops(-1, LoopType.Yoyo);
         star2.DOScale(Vector3.one, 1).SetLoops(-1, LoopType.Yoyo);
         closeBtn.onClick.AddListener(OnClickClose);
-        showCloseBtn.onClick.AddListener(OnClsoeShow);
+        showCloseBtn.onClick.AddListener(OnCloseShow);
         btn.onClick.AddListener(OnClickBtn);
 
     }
@@ -112,14 +112,14 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                                 break;
                         }
                         // The object name carries tmp_id. The selection lookup below and the id
-                        // parse in OnVauleChange both depend on it.
+                        // parse in OnValueChange both depend on it.
                         obj.name = tmp_id.ToString();
                         Toggle tog = obj.GetComponent<Toggle>();
                         tog.group = group;
                         // tog is a per-iteration local, so each listener receives its own toggle.
                         tog.onValueChanged.AddListener((isOn) =>
                         {
-                            OnVauleChange(tog, isOn);
+                            OnValueChange(tog, isOn);
                         });
                         Singleton<ImageLoader>.Instance.LoadImage((string)node[i]["bg"], obj.transform.GetChild(1).GetComponent<Image>());
 
@@ -146,13 +146,13 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
 
     }
 
-    private void OnVauleChange(Toggle tog, bool ison)
+    private void OnValueChange(Toggle tog, bool isOn)
     {
-        if (!ison) return;
-        // id is taken from the object name and is also what OnClickBtn submits. For id 9 it is
-        // updated but no select request is sent.
+        if (!isOn) return;
+        // id is taken from the object name and is also what OnClickBtn submits. For the default
+        // reward it is updated but no select request is sent.
         id = int.Parse(tog.gameObject.name);
-        if (id == 9)
+        if (id == ApplicationData.DEFAULT_REWARD)
         {
             return;
         }
@@ -188,11 +188,11 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                 {
                     JSONNode result = JSON.Parse(responseText);
                     JSONNode node = result["data"];
-                    int statues = (int)node["status"];
+                    int status = (int)node["status"];
                     // Server status codes: 1 starts login, 2 shows a dialog, 3 shows the reward
                     // image, 4 claims through an ad, 5 shows the server message. Any other code
                     // does nothing.
-                    switch (statues)
+                    switch (status)
                     {
                         default:
                             break;
@@ -327,7 +327,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
     /// <summary>
     /// Hides the reward image and rebuilds the list.
     /// </summary>
-    void OnClsoeShow()
+    void OnCloseShow()
     {
         showTrans.SetActive(false);
         Init();
