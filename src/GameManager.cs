@@ -100,8 +100,8 @@ public class GameManager : MonoSingleton<GameManager>
     };
 
     public GameObject redbagObj;
-    private int dou;
-    private int doucount;
+    private int doubleId;
+    private int doubleAward;
     private void Awake()
     {
         MonoSingleton<ADSDKManager>.Instance.LoadExpressRewardAd();
@@ -173,8 +173,6 @@ public class GameManager : MonoSingleton<GameManager>
 
     public void InitStarsMatrix()
     {
-        var spwanedStarList = new System.Collections.Generic.List<GameObject>();
-        spwanedStarList.Clear();
         for (var i = 0; i < starArr.Length; i++)
         {
             var itPrefab = UnityEngine.Random.Range(0, starPrefabs.Length);
@@ -189,18 +187,16 @@ public class GameManager : MonoSingleton<GameManager>
             starsMatrix[indexI, indexJ] = instanceObj;
             instanceObj.GetComponent<RectTransform>().localPosition = getPositionByIndex(indexJ, indexI) + new Vector2(0, 730);
 
-            Tweener a = instanceObj.GetComponent<RectTransform>().DOLocalMoveY(getPositionByIndex(indexI, indexJ).x, 0.2f);
-            a.SetDelay(indexJ * 0.025f + indexI * 0.025f);
-            a.SetEase(Ease.InOutQuart);
+            Tweener dropTween = instanceObj.GetComponent<RectTransform>().DOLocalMoveY(getPositionByIndex(indexI, indexJ).x, 0.2f);
+            dropTween.SetDelay(indexJ * 0.025f + indexI * 0.025f);
+            dropTween.SetEase(Ease.InOutQuart);
             instanceObj.GetComponent<Star>().desPosition = getPositionByIndex(indexJ, indexI);
             instanceObj.GetComponent<Star>().setIndex_ij(indexI, indexJ);
-            var localRef = instanceObj;
             LongPressOrClickEventtrigger btn = instanceObj.GetComponent<LongPressOrClickEventtrigger>();
             btn.onClick.AddListener(() =>
             {
                 OnClickItem(btn.gameObject);
             });
-            spwanedStarList.Add(localRef);
         }
     }
 
@@ -486,8 +482,8 @@ public class GameManager : MonoSingleton<GameManager>
     IEnumerator DeleteDelay()
     {
         int count = selectedList.Count;
-        Queue<GameObject> temp = new Queue<GameObject>();
-        temp.Clear();
+        Queue<GameObject> scoreItems = new Queue<GameObject>();
+        scoreItems.Clear();
 
         if (count > 1)
         {
@@ -547,7 +543,7 @@ public class GameManager : MonoSingleton<GameManager>
                 GameObject scoreItem = GameObject.Instantiate(scorePre, gridTrans);
                 scoreItem.GetComponent<RectTransform>().localPosition = target.transform.localPosition;
                 scoreItem.transform.GetChild(0).GetComponent<Text>().text = "+" + (10 + 5 * (count - 2));
-                temp.Enqueue(scoreItem);
+                scoreItems.Enqueue(scoreItem);
                 Destroy(target);
 
                 MonoSingleton<AudioManager>.Instance.PlayEffectAudio("eliminate");
@@ -560,7 +556,7 @@ public class GameManager : MonoSingleton<GameManager>
 
             for (int i = 0; i < count; i++)
             {
-                GameObject obj = temp.Dequeue();
+                GameObject obj = scoreItems.Dequeue();
                 obj.SetActive(true);
                 obj.GetComponent<RectTransform>().DOLocalMove(targetRect, 0.7f).SetDelay(0.5f).OnComplete(() =>
                 {
@@ -767,8 +763,8 @@ public class GameManager : MonoSingleton<GameManager>
                 redbagObj.transform.GetChild(0).gameObject.SetActive(false);
                 redbagObj.transform.GetChild(1).gameObject.SetActive(true);
                 redbagObj.transform.GetChild(1).GetChild(2).GetChild(2).GetComponent<Text>().text = (string)data["award"] + "元";
-                doucount = data["award"];
-                dou = data["double_id"];
+                doubleAward = data["award"];
+                doubleId = data["double_id"];
 
                 redbagObj.transform.GetChild(1).GetChild(3).GetComponent<Button>().onClick.RemoveAllListeners();
                 redbagObj.transform.GetChild(1).GetChild(3).GetComponent<Button>().onClick.AddListener(() =>
@@ -863,14 +859,13 @@ public class GameManager : MonoSingleton<GameManager>
         var param1 = new Dictionary<string, string>();
 
         param1.Add("uid", Singleton<ApplicationData>.Instance.UID);
-        param1.Add("double_id", dou + "");
-        param1.Add("award", doucount + "");
+        param1.Add("double_id", doubleId + "");
+        param1.Add("award", doubleAward + "");
         APIRequest.Create().Send(HTTPMethods.Get, "red_packet/next_double", param1, (APIRequest apiRequest, bool isSuccess, string responseText) =>
         {
             if (isSuccess)
             {
                 JSONNode json = JSON.Parse(responseText);
-                JSONNode data = json["data"];
                 redbagObj.SetActive(false);
                 MonoSingleton<DialogPanel>.Instance.showDialog(json["message"]);
             }
