@@ -220,10 +220,9 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
         {
             if (isSuccess)
             {
-                var jj = SimpleJSON.JSON.Parse(responseText);
-                var json = jj["data"];
+                var result = SimpleJSON.JSON.Parse(responseText);
                 rewardObj.SetActive(false);
-                MonoSingleton<DialogPanel>.Instance.showDialog((string)jj["message"]);
+                MonoSingleton<DialogPanel>.Instance.showDialog((string)result["message"]);
             }
         });
        

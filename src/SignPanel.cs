@@ -348,7 +348,6 @@ public class SignPanel : MonoBehaviour
               if (isSuccess)
               {
                   JSONNode node = JSON.Parse(responseText);
-                  JSONNode node1 = node["data"];
                   for (int i = 0; i < 7; i++)
                   {
                       if (daysObj[i].name == "today")
