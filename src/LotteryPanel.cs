@@ -49,12 +49,12 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
                 {
                     GameObject go = Instantiate(rewardPre, contentRect);
                     Image image = go.transform.GetChild(0).GetComponent<Image>();
-                    Text text1 = go.transform.GetChild(1).GetComponent<Text>();
-                    Text text2 = go.transform.GetChild(2).GetComponent<Text>();
+                    Text titleText = go.transform.GetChild(1).GetComponent<Text>();
+                    Text descText = go.transform.GetChild(2).GetComponent<Text>();
                     Singleton<ImageLoader>.Instance.LoadImage((string)json["list"][i]["icon"], image);
                     image.SetNativeSize();
-                    text1.text = (string)json["list"][i]["title"];
-                    text2.text = (string)json["list"][i]["desc"];
+                    titleText.text = (string)json["list"][i]["title"];
+                    descText.text = (string)json["list"][i]["desc"];
                 }
             }
         });

@@ -475,17 +475,17 @@ public class OrchardPanel : MonoSingleton<OrchardPanel>
         int hours = totalSeconds / 3600;
         string strHours = hours < 10 ? "0" + hours : hours.ToString();
         int totalMinutes = (totalSeconds - hours * 3600) / 60;
-        string strDivide = totalMinutes < 10 ? "0" + totalMinutes : totalMinutes.ToString();
+        string strMinutes = totalMinutes < 10 ? "0" + totalMinutes : totalMinutes.ToString();
         int seconds = totalSeconds - hours * 3600 - (totalMinutes) * 60;
         string strSeconds = seconds < 10 ? "0" + seconds : seconds.ToString();
-        return string.Format("{0}:{1}:{2}", strHours, strDivide, strSeconds);
+        return string.Format("{0}:{1}:{2}", strHours, strMinutes, strSeconds);
     }
     public string FormatTwoTime(int totalSeconds)
     {
         int totalMinutes = totalSeconds / 60;
-        string strDivide = totalMinutes < 10 ? "0" + totalMinutes : totalMinutes.ToString();
+        string strMinutes = totalMinutes < 10 ? "0" + totalMinutes : totalMinutes.ToString();
         int seconds =  totalSeconds - totalMinutes * 60;
         string strSeconds = seconds < 10 ? "0" + seconds : seconds.ToString();
-        return string.Format("{0}:{1}", strDivide, strSeconds);
+        return string.Format("{0}:{1}", strMinutes, strSeconds);
     }
 }
