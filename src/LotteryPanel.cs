@@ -44,17 +44,17 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
             if (isSuccess)
             {
                 var json = SimpleJSON.JSON.Parse(responseText)["data"];
-                count = (int)json["count"];
+                count = json["count"];
                 for (int i = 0; i < json["list"].Count; i++)
                 {
                     GameObject go = Instantiate(rewardPre, contentRect);
                     Image image = go.transform.GetChild(0).GetComponent<Image>();
                     Text titleText = go.transform.GetChild(1).GetComponent<Text>();
                     Text descText = go.transform.GetChild(2).GetComponent<Text>();
-                    Singleton<ImageLoader>.Instance.LoadImage((string)json["list"][i]["icon"], image);
+                    Singleton<ImageLoader>.Instance.LoadImage(json["list"][i]["icon"], image);
                     image.SetNativeSize();
-                    titleText.text = (string)json["list"][i]["title"];
-                    descText.text = (string)json["list"][i]["desc"];
+                    titleText.text = json["list"][i]["title"];
+                    descText.text = json["list"][i]["desc"];
                 }
             }
         });
@@ -79,7 +79,7 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
             if (isSuccess2)
             {
                 var json = SimpleJSON.JSON.Parse(responseText2)["data"];
-                type = (int)json["type"];
+                type = json["type"];
                 if (type == 1)
                 {
                     MonoSingleton<ADSDKManager>.Instance.ShowExpressRewardAd();
@@ -141,11 +141,11 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
             if (isSuccess)
             {
                 var json = SimpleJSON.JSON.Parse(responseText)["data"];
-                juzi = (int)json["juzi"];
+                juzi = json["juzi"];
                 rewardObj.SetActive(true);
-                Singleton<ImageLoader>.Instance.LoadImage((string)json["info"]["icon"], rewardImage);
+                Singleton<ImageLoader>.Instance.LoadImage(json["info"]["icon"], rewardImage);
                 rewardText.text = json["info"]["title"].ToString() + (string)json["info"]["desc"];
-                count = (int)json["num"];
+                count = json["num"];
             }
         });
     }
@@ -158,7 +158,7 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
             if (isSuccess2)
             {
                 var json = SimpleJSON.JSON.Parse(responseText2)["data"];
-                type = (int)json["type"];
+                type = json["type"];
                 if (type == 1)
                 {
                     MonoSingleton<ADSDKManager>.Instance.ShowExpressRewardAd();
@@ -222,7 +222,7 @@ public class LotteryPanel : MonoSingleton<LotteryPanel>
             {
                 var result = SimpleJSON.JSON.Parse(responseText);
                 rewardObj.SetActive(false);
-                MonoSingleton<DialogPanel>.Instance.showDialog((string)result["message"]);
+                MonoSingleton<DialogPanel>.Instance.showDialog(result["message"]);
             }
         });
        

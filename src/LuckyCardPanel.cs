@@ -106,7 +106,7 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
             if (isSuccess2)
             {
                 var json = SimpleJSON.JSON.Parse(responseText2)["data"];
-                type = (int)json["type"];
+                type = json["type"];
                 if (type == 1)
                 {
                     MonoSingleton<ADSDKManager>.Instance.ShowExpressRewardAd();
@@ -160,13 +160,13 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
             {
                 var json = SimpleJSON.JSON.Parse(responseText)["data"];
                 Transform t = obj.transform.GetChild(0);
-                Singleton<ImageLoader>.Instance.LoadImage((string)json["kill"]["icon"], t.GetChild(0).GetComponent<Image>());
-                t.GetChild(1).GetComponent<Text>().text = (string)json["kill"]["title"];
-                t.GetChild(2).GetComponent<Text>().text = (string)json["kill"]["desc"];
+                Singleton<ImageLoader>.Instance.LoadImage(json["kill"]["icon"], t.GetChild(0).GetComponent<Image>());
+                t.GetChild(1).GetComponent<Text>().text = json["kill"]["title"];
+                t.GetChild(2).GetComponent<Text>().text = json["kill"]["desc"];
 
-                Singleton<ImageLoader>.Instance.LoadImage((string)json["kill"]["icon"], showRedTrans.GetComponent<Image>());
-                showTrans.Find("title").GetComponent<Text>().text = (string)json["kill"]["title"];
-                showTrans.Find("des").GetComponent<Text>().text = (string)json["kill"]["desc"];
+                Singleton<ImageLoader>.Instance.LoadImage(json["kill"]["icon"], showRedTrans.GetComponent<Image>());
+                showTrans.Find("title").GetComponent<Text>().text = json["kill"]["title"];
+                showTrans.Find("des").GetComponent<Text>().text = json["kill"]["desc"];
             }
             else
             {
@@ -208,13 +208,13 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
             {
                 var json = SimpleJSON.JSON.Parse(responseText)["data"];
                 Transform t = obj.transform.GetChild(0);
-                Singleton<ImageLoader>.Instance.LoadImage((string)json["kill"]["icon"], t.GetChild(0).GetComponent<Image>());
-                t.GetChild(1).GetComponent<Text>().text = (string)json["kill"]["title"];
-                t.GetChild(2).GetComponent<Text>().text = (string)json["kill"]["desc"];
+                Singleton<ImageLoader>.Instance.LoadImage(json["kill"]["icon"], t.GetChild(0).GetComponent<Image>());
+                t.GetChild(1).GetComponent<Text>().text = json["kill"]["title"];
+                t.GetChild(2).GetComponent<Text>().text = json["kill"]["desc"];
 
-                Singleton<ImageLoader>.Instance.LoadImage((string)json["kill"]["icon"], showRedTrans.GetComponent<Image>());
-                showTrans.Find("title").GetComponent<Text>().text = (string)json["kill"]["title"];
-                showTrans.Find("des").GetComponent<Text>().text = (string)json["kill"]["desc"];
+                Singleton<ImageLoader>.Instance.LoadImage(json["kill"]["icon"], showRedTrans.GetComponent<Image>());
+                showTrans.Find("title").GetComponent<Text>().text = json["kill"]["title"];
+                showTrans.Find("des").GetComponent<Text>().text = json["kill"]["desc"];
             }
             else
             {
@@ -242,9 +242,9 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
                 {
                     if(freeCardList[i].GetComponent<cardState>().state == CardState.unopen)
                     {
-                        Singleton<ImageLoader>.Instance.LoadImage((string)json[j]["icon"], freeCardList[i].transform.GetChild(0).GetChild(0).GetComponent<Image>());
-                        freeCardList[i].transform.GetChild(0).GetChild(1).GetComponent<Text>().text = (string)json[j]["title"];
-                        freeCardList[i].transform.GetChild(0).GetChild(2).GetComponent<Text>().text = (string)json[j]["desc"];
+                        Singleton<ImageLoader>.Instance.LoadImage(json[j]["icon"], freeCardList[i].transform.GetChild(0).GetChild(0).GetComponent<Image>());
+                        freeCardList[i].transform.GetChild(0).GetChild(1).GetComponent<Text>().text = json[j]["title"];
+                        freeCardList[i].transform.GetChild(0).GetChild(2).GetComponent<Text>().text = json[j]["desc"];
                         j++;
                         StartCoroutine(showRemindCard(freeCardList[i]));
                     }
@@ -253,9 +253,9 @@ public class LuckyCardPanel : MonoSingleton<LuckyCardPanel>
                 {
                     if (videoCardLiat[i].GetComponent<cardState>().state == CardState.unopen)
                     {
-                        Singleton<ImageLoader>.Instance.LoadImage((string)json[j]["icon"], videoCardLiat[i].transform.GetChild(0).GetChild(0).GetComponent<Image>());
-                        videoCardLiat[i].transform.GetChild(0).GetChild(1).GetComponent<Text>().text = (string)json[j]["title"];
-                        videoCardLiat[i].transform.GetChild(0).GetChild(2).GetComponent<Text>().text = (string)json[j]["desc"];
+                        Singleton<ImageLoader>.Instance.LoadImage(json[j]["icon"], videoCardLiat[i].transform.GetChild(0).GetChild(0).GetComponent<Image>());
+                        videoCardLiat[i].transform.GetChild(0).GetChild(1).GetComponent<Text>().text = json[j]["title"];
+                        videoCardLiat[i].transform.GetChild(0).GetChild(2).GetComponent<Text>().text = json[j]["desc"];
                         j++;
                         StartCoroutine(showRemindCard(videoCardLiat[i]));
                     }

@@ -90,8 +90,8 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                     contentTrans.GetComponent<RectTransform>().sizeDelta = new Vector2(node.Count * 648, 900);
                     for (int i = 0; i < node.Count; i++)
                     {
-                        int tmp_id = (int)node[i]["tmp_id"];
-                        int number = (int)node[i]["number"];
+                        int tmp_id = node[i]["tmp_id"];
+                        int number = node[i]["number"];
                         // The value of number chooses the prefab. Values 0 and 4 share the first
                         // prefab, and 0 also shows card_num on child 2.
                         switch (number)
@@ -99,7 +99,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                             case 0:
                                 obj = Instantiate(preList[0], contentTrans);
                                 obj.transform.GetChild(2).gameObject.SetActive(true);
-                                obj.transform.GetChild(2).GetChild(0).GetComponent<Text>().text = (string)node[i]["card_num"];
+                                obj.transform.GetChild(2).GetChild(0).GetComponent<Text>().text = node[i]["card_num"];
                                 break;
                             case 4:
                                 obj = Instantiate(preList[0], contentTrans);
@@ -121,7 +121,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                         {
                             OnValueChange(tog, isOn);
                         });
-                        Singleton<ImageLoader>.Instance.LoadImage((string)node[i]["bg"], obj.transform.GetChild(1).GetComponent<Image>());
+                        Singleton<ImageLoader>.Instance.LoadImage(node[i]["bg"], obj.transform.GetChild(1).GetComponent<Image>());
 
                         for (int j = 0; j < node[i]["child"].Count; j++)
                         {
@@ -130,7 +130,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                                 // The child's number is a 1-based slot under child 1. Number 1
                                 // maps to GetChild(0).
                                 obj.transform.GetChild(1).GetChild((int)node[i]["child"][j]["number"] - 1).gameObject.SetActive(true);
-                                Singleton<ImageLoader>.Instance.LoadImage((string)node[i]["child"][j]["show_img"], obj.transform.GetChild(1).GetChild((int)node[i]["child"][j]["number"] - 1).GetComponent<Image>());
+                                Singleton<ImageLoader>.Instance.LoadImage(node[i]["child"][j]["show_img"], obj.transform.GetChild(1).GetChild((int)node[i]["child"][j]["number"] - 1).GetComponent<Image>());
                             }
                         }
                     }
@@ -188,7 +188,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                 {
                     JSONNode result = JSON.Parse(responseText);
                     JSONNode node = result["data"];
-                    int status = (int)node["status"];
+                    int status = node["status"];
                     // Server status codes: 1 starts login, 2 shows a dialog, 3 shows the reward
                     // image, 4 claims through an ad, 5 shows the server message. Any other code
                     // does nothing.
@@ -206,7 +206,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                             break;
                         case 3:
                             showTrans.SetActive(true);
-                            Singleton<ImageLoader>.Instance.LoadImage((string)node["url"], rewardImg);
+                            Singleton<ImageLoader>.Instance.LoadImage(node["url"], rewardImg);
                             rewardImg.SetNativeSize();
                             break;
                         case 4:
@@ -221,7 +221,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                                         JSONNode node2 = JSON.Parse(responseText2)["data"];
                                         // Stored in a field so OnCloseCall can report which ad
                                         // source was used.
-                                        type = (int)node2["type"];
+                                        type = node2["type"];
                                         if (type == 1)
                                         {
                                             MonoSingleton<ADSDKManager>.Instance.ShowExpressRewardAd();
@@ -248,7 +248,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                                 });
                             break;
                         case 5:
-                            MonoSingleton<DialogPanel>.Instance.showDialog((string)result["message"]);
+                            MonoSingleton<DialogPanel>.Instance.showDialog(result["message"]);
                             break;
                     }
                 }
@@ -308,7 +308,7 @@ public class ShowRewardPanel : MonoSingleton<ShowRewardPanel>
                 }
                 else
                 {
-                    MonoSingleton<DialogPanel>.Instance.showDialog((string)node["message"]);
+                    MonoSingleton<DialogPanel>.Instance.showDialog(node["message"]);
                     Debug.LogError("APIRquest Error");
                 }
             });

@@ -59,7 +59,7 @@ public class SignPanel : MonoBehaviour
                     // entries than daysObj, or the lookup leaves the array.
                     for (int i = 0; i < node.Count; i++)
                     {
-                        if ((bool)node[i]["is_today"])
+                        if (node[i]["is_today"])
                         {
                             daysObj[i].GetComponent<Image>().sprite = statusSprite[1];
                             daysObj[i].transform.GetChild(2).GetComponent<Text>().color = colorList[2];
@@ -152,7 +152,7 @@ public class SignPanel : MonoBehaviour
                     JSONNode node = JSON.Parse(responseText2)["data"];
                     // This field is shared by the sign flow and the double flow. The latest
                     // get_state response decides the value that adve/reported sends afterwards.
-                    type = (int)node["type"];
+                    type = node["type"];
                     if (type == 1)
                     {
                         MonoSingleton<ADSDKManager>.Instance.ShowExpressRewardAd();
@@ -268,7 +268,7 @@ public class SignPanel : MonoBehaviour
                 if (isSuccess2)
                 {
                     JSONNode node = JSON.Parse(responseText2)["data"];
-                    type = (int)node["type"];
+                    type = node["type"];
                     if (type == 1)
                     {
                         MonoSingleton<ADSDKManager>.Instance.ShowExpressRewardAd();
@@ -352,7 +352,7 @@ public class SignPanel : MonoBehaviour
                   {
                       if (daysObj[i].name == "today")
                       {
-                          MonoSingleton<DialogPanel>.Instance.showDialog((string)node["message"]);
+                          MonoSingleton<DialogPanel>.Instance.showDialog(node["message"]);
                           daysObj[i].transform.GetChild(3).GetComponent<Text>().text = "已翻倍";
                           daysObj[i].transform.GetChild(4).gameObject.SetActive(true);
                           getRewardBtn.gameObject.SetActive(false);
